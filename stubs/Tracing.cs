@@ -18,23 +18,24 @@ namespace SWConfigDataSharedLib.Tracing
 
     public void TraceInfo(string method, string format, params object[] args)
     {
-      Write(TraceLevel.Info, method + ": " + string.Format(format, args));
+      Write(TraceLevel.Info, method, format, args);
     }
 
     public void TraceVerbose(string method, string format, params object[] args)
     {
-      Write(TraceLevel.Verbose, method + ": " + string.Format(format, args));
+      Write(TraceLevel.Verbose, method, format, args);
     }
 
     public void TraceException(Exception exception, bool flag)
     {
-      Write(TraceLevel.Error, exception.ToString());
+      Write(TraceLevel.Error, exception.TargetSite?.Name, "{0}", new object[] { exception });
     }
 
-    private void Write(TraceLevel level, string message)
+    private void Write(TraceLevel level, string method, string format, object[] args)
     {
+      // Formats only the lines that the switch lets through.
       if (traceSwitch.Level >= level)
-        Trace.WriteLine(type.Name + " " + level + ": " + message);
+        Trace.WriteLine(type.Name + " " + level + ": " + method + ": " + string.Format(format, args));
     }
   }
 }
