@@ -310,6 +310,10 @@ namespace IpPbx.Samples.Shared
       }
       finally
       {
+        if (userEntryEnum != null)
+        {
+          userEntryEnum.FreeForReuse();
+        }
       }
     }
 
