@@ -114,7 +114,7 @@ namespace IpPbx.Samples.Shared
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object)this);
+      GC.SuppressFinalize(this);
     }
 
     protected virtual void Dispose(bool disposing)
@@ -127,22 +127,22 @@ namespace IpPbx.Samples.Shared
         if (this.adminFacade != null)
         {
           this.adminFacade.FreeForReuse();
-          this.adminFacade = (AdminFacade)null;
+          this.adminFacade = null;
         }
         if (this.filesFacade != null)
         {
           this.filesFacade.FreeForReuse();
-          this.filesFacade = (FilesFacade)null;
+          this.filesFacade = null;
         }
         if (this.phoneClientFacade != null)
         {
           this.phoneClientFacade.FreeForReuse();
-          this.phoneClientFacade = (PhoneClientFacade)null;
+          this.phoneClientFacade = null;
         }
         if (this.libManager != null)
         {
           this.libManager.FreeForReuse();
-          this.libManager = (LibManager)null;
+          this.libManager = null;
         }
       }
     }
