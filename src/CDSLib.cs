@@ -203,7 +203,7 @@ namespace IpPbx.Samples.Shared
       var skinsList = filesFacade.GetFileList("%", FileScope.Skin, PreDefinedFileCategory.SelfServiceMethod, 0, true).CreateSortableFilterCollection();
 
       //Get user files list
-      var skinsList2 = filesFacade.GetFileList("%", FileScope.UserFile, PreDefinedFileCategory.SelfServiceMethod, 0, true).CreateSortableFilterCollection();
+      var userFilesList = filesFacade.GetFileList("%", FileScope.UserFile, PreDefinedFileCategory.SelfServiceMethod, 0, true).CreateSortableFilterCollection();
 
       FileListEntrySortableCollection list = new FileListEntrySortableCollection();
 
@@ -213,7 +213,7 @@ namespace IpPbx.Samples.Shared
       {
         list.Add(s);
       }
-      foreach (FileListEntry s in skinsList2)
+      foreach (FileListEntry s in userFilesList)
       {
         list.Add(s);
       }
